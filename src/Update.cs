@@ -134,7 +134,7 @@ namespace Escort.UpdateTool
                 if (obj.ToString() == "System.Byte[]")
                 {
                     byte[] arBydata = (byte[])obj;
-                    Write(category);
+                    Write(category + ": ");
 
                     for (int i = 0; i < arBydata.Length; i++)
                     {
