@@ -17,7 +17,7 @@ namespace Escort.UpdateTool
             bool isRestart = false;
 
             // Prepair trace log file
-            string logPath = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Escort\\AutoUpdateTool");
+            string logPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Escort\\AutoUpdateTool");
             if (!Directory.Exists(logPath))
             {
                 Directory.CreateDirectory(logPath);
@@ -33,7 +33,7 @@ namespace Escort.UpdateTool
 
             // Set tracer
             Tracer = new CustomTraceListener (fullPathLogFile);
-            Trace.Listeners.Add((TraceListener)Tracer);
+            Trace.Listeners.Add(Tracer);
             // Flushing after each write keeps the log complete even if the update window ends the
             // process abruptly.
             Trace.AutoFlush = true;
